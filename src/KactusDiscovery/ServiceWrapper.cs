@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using System.ServiceModel;
+using System.ServiceModel.Description;
+
+namespace KactusDiscovery
+{
+    /// <summary>
+    /// Builds the client channel of type T to the application server published as
+    /// net.tcp://{valueA}/{valueB}, where valueA is the host (or host:port) and valueB the service name.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        public T Channel { get; private set; }
+
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            KnownTypesBehavior.AddTo(factory.Endpoint);
+            Channel = factory.CreateChannel();
+        }
+    }
+
+    /// <summary>
+    /// Hands each operation's ServiceKnownType list (object[] for the object parameters) to its
+    /// serializer, because Mono's formatter drops that list for synchronous operations.
+    /// </summary>
+    public class KnownTypesBehavior : DataContractSerializerOperationBehavior
+    {
+        private readonly OperationDescription operation;
+
+        private KnownTypesBehavior(OperationDescription operation) : base(operation) { this.operation = operation; }
+
+        public static void AddTo(ServiceEndpoint endpoint)
+        {
+            foreach (var operation in endpoint.Contract.Operations) { operation.Behaviors.Add(new KnownTypesBehavior(operation)); }
+        }
+
+        public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
+        {
+            return base.CreateSerializer(type, name, ns, operation.KnownTypes);
+        }
+    }
+}
