@@ -19,7 +19,7 @@ namespace KNmFirseBD
         #region "Variables"
         /// <summary>
         /// Replaced on every Set_Appserver call, including the reconnects made by InicializaServer,
-        /// so any earlier channel instance is dropped without being closed.
+        /// after the earlier channel instance is aborted.
         /// </summary>
         private ServiceReference.IKactusService com;
         /// <summary>
@@ -541,6 +541,7 @@ namespace KNmFirseBD
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA; g_valueB = valueB;
+            if (com != null) { ((IClientChannel)com).Abort(); }
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKactusService>(valueA, valueB).Channel;
         }
 

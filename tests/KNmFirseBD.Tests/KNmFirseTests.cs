@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using AppServer;
@@ -112,9 +113,11 @@ namespace KNmFirseBD.Tests
             using (var firse = Conectar(8532, "luis"))
             {
                 object datos, owner = null, param = DBNull.Value; string error; int cuenta;
+                var canal = (ICommunicationObject)typeof(KNmFirse).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(firse);
                 host.Close(); host = KactusServer.Abrir(8532);
                 Assert.Equal(0, firse.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error));
                 Assert.Equal("luis", ((object[])datos)[0]);
+                Assert.Equal(CommunicationState.Closed, canal.State);
                 host.Close(); host = KactusServer.Abrir(8532);
                 Assert.Empty((object[])firse.AS_GetRecords("vacio", -1, out cuenta, 0, "", ref param, ref owner));
                 host.Close(); host = KactusServer.Abrir(8532);
