@@ -28,7 +28,7 @@ namespace KNmFirseBD
         /// passes null to the service.
         /// </summary>
         private object g_data_in, g_data_out;
-        private string g_Txterror, g_valueA, g_valueB;
+        private string g_Txterror, g_server, g_service;
         /// <summary>
         /// Text shown to the user, in Spanish, for timeouts and for communication failures that are
         /// not retried. It is appended straight after the exception type name.
@@ -531,7 +531,7 @@ namespace KNmFirseBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_service);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) { throw new System.Runtime.InteropServices.COMException(g_Txterror); }
         }
 
@@ -540,7 +540,7 @@ namespace KNmFirseBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA; g_valueB = valueB;
+            g_server = valueA; g_service = valueB;
             if (com != null) { ((IClientChannel)com).Abort(); }
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKactusService>(valueA, valueB).Channel;
         }

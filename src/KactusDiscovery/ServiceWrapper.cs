@@ -8,15 +8,15 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Builds the client channel of type T to the application server published as
-    /// net.tcp://{valueA}/{valueB}, where valueA is the host (or host:port) and valueB the service name.
+    /// net.tcp://{server}/{service}, where server is the host (or host:port) and service the service name.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string server, string service)
         {
-            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + server + "/" + service));
             KnownTypesBehavior.AddTo(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
