@@ -89,15 +89,15 @@ namespace KNmFirseBD
             // The DBNull check in the next condition is already false here, because DBNull has
             // just been replaced with "".
             if (Params == System.DBNull.Value) { Params = ""; }
-            object[] x;
-            if (Params is object[] && !(Params == System.DBNull.Value)) { x = (object[])Params; }
+            object[] parametros;
+            if (Params is object[] && !(Params == System.DBNull.Value)) { parametros = (object[])Params; }
             else
-            { x = new Object[1]; x[0] = Params; }
+            { parametros = new Object[1]; parametros[0] = Params; }
             try
             {
-                objRespuesta = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref x, ref OwnerData);
+                objRespuesta = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 // Params is always cleared on success, so any values the service returned through
-                // ref x never reach the caller.
+                // ref parametros never reach the caller.
                 Params = "";
                 return objRespuesta;
             }
@@ -108,14 +108,14 @@ namespace KNmFirseBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                objRespuesta = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref x, ref OwnerData);
+                objRespuesta = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
                 return (objRespuesta);
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                objRespuesta = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref x, ref OwnerData);
+                objRespuesta = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
                 return (objRespuesta);
             }
@@ -132,16 +132,16 @@ namespace KNmFirseBD
         /// </summary>
         public Object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] x;
-            if (!(Data == System.DBNull.Value)) { x = (object[])Data; }
+            object[] datos;
+            if (!(Data == System.DBNull.Value)) { datos = (object[])Data; }
             else
             {
-                x = new Object[1];
-                x[0] = "";
+                datos = new Object[1];
+                datos[0] = "";
             }
             try
             {
-                return com.AS_DataRequest(ProviderName, x);
+                return com.AS_DataRequest(ProviderName, datos);
             }
             catch (FaultException ex)
             {
@@ -150,7 +150,7 @@ namespace KNmFirseBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, x);
+                return com.AS_DataRequest(ProviderName, datos);
             }
             catch (TimeoutException ex)
             {
@@ -486,9 +486,9 @@ namespace KNmFirseBD
             {
                 object[] Data = (object[])pDataIN;
                 int iResult;
-                object[] pDataOUT_2;
-                iResult = com.EjecutarSQL(Data, out pDataOUT_2, out pStError);
-                pDataOUT = pDataOUT_2;
+                object[] ret;
+                iResult = com.EjecutarSQL(Data, out ret, out pStError);
+                pDataOUT = ret;
                 return iResult;
             }
             catch (FaultException ex)
@@ -499,21 +499,21 @@ namespace KNmFirseBD
             {
                 InicializaServer();
                 object[] Data = (object[])pDataIN;
-                int result2;
-                object[] pDataOUT2;
-                result2 = com.EjecutarSQL(Data, out pDataOUT2, out pStError);
-                pDataOUT = pDataOUT2;
-                return result2;
+                int iResult;
+                object[] ret;
+                iResult = com.EjecutarSQL(Data, out ret, out pStError);
+                pDataOUT = ret;
+                return iResult;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
                 object[] Data = (object[])pDataIN;
-                int result2;
-                object[] pDataOUT2;
-                result2 = com.EjecutarSQL(Data, out pDataOUT2, out pStError);
-                pDataOUT = pDataOUT2;
-                return result2;
+                int iResult;
+                object[] ret;
+                iResult = com.EjecutarSQL(Data, out ret, out pStError);
+                pDataOUT = ret;
+                return iResult;
             }
             catch (Exception ex)
             {
