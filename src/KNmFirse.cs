@@ -428,9 +428,8 @@ namespace KNmFirseBD
         {
             try
             {
-                object[] Data = (object[])pDataIN; int iResult;
-                iResult = com.GenerarRMT(Data);
-                return iResult;
+                object[] Data = (object[])pDataIN;
+                return com.GenerarRMT(Data);
             }
             catch (FaultException ex)
             {
